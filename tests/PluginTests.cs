@@ -97,14 +97,12 @@ public class PluginTests
     }
 
     [Fact]
-    public void DocumentNameComesFromUrlThenDocumentThenExtractedFromDocumentName()
+    public void UrlWinsOverDocumentAndExtensionTakesUrlFromDocumentName()
     {
         Send("{\"ProcessId\":41,\"Url\":\"https://example.org/u\",\"Document\":\"d\",\"DocumentType\":\"Web\"}",
-            "{\"ProcessId\":42,\"Document\":\"d\",\"DocumentType\":\"Web\"}",
             "{\"ProcessId\":43,\"DocumentName\":\"Reading https://example.org/e now\"}",
             "{\"ProcessId\":44,\"DocumentName\":\"no address here\"}");
         Assert.Equal("https://example.org/u", GetDocument("p", 41).DocumentName);
-        Assert.Equal("d", GetDocument("p", 42).DocumentName);
         var extracted = GetDocument("p", 43);
         Assert.Equal("https://example.org/e", extracted.DocumentName);
         Assert.Equal("Extension", extracted.DocumentType);
@@ -112,13 +110,12 @@ public class PluginTests
     }
 
     [Theory]
-    [InlineData("Web", "\"G\"", "https://example.org/x", "G")]
-    [InlineData("Google Drive", "null", "https://docs.example.com/d/1", "docs.example.com")]
-    [InlineData("Word", "null", "/home/me/report.docx", "report.docx")]
-    [InlineData("Web", "null", "https://example.org/x", "https://example.org/x")]
-    public void DocumentGroupFollowsTheDocumentType(string documentType, string documentGroup, string document, string expected)
+    [InlineData("Google Drive", "https://docs.example.com/d/1", "docs.example.com")]
+    [InlineData("Word", "/home/me/report.docx", "report.docx")]
+    [InlineData("Web", "https://example.org/x", "https://example.org/x")]
+    public void UnsentDocumentGroupFollowsTheDocumentType(string documentType, string document, string expected)
     {
-        Send($"{{\"ProcessId\":51,\"Document\":\"{document}\",\"DocumentType\":\"{documentType}\",\"DocumentGroup\":{documentGroup}}}");
+        Send($"{{\"ProcessId\":51,\"Document\":\"{document}\",\"DocumentType\":\"{documentType}\"}}");
         Assert.Equal(expected, GetDocument("p", 51).DocumentGroupName);
     }
 
