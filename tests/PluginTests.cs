@@ -34,7 +34,8 @@ public class PluginTests
     private static void Send(params string[] messages)
     {
         var sentinel = ++_Sentinel;
-        for (int attempt = 0; attempt < 3 && DocumentSocketServer.DocumentCacheById.GetValueOrDefault(sentinel) == null; ++attempt)
+        bool Missing() => DocumentSocketServer.DocumentCacheById.GetValueOrDefault(sentinel) == null;
+        for (int attempt = 0; attempt < 3 && Missing(); ++attempt)
         {
             using var client = Connect(15296);
             foreach (var message in messages.Append("{\"ProcessId\":" + sentinel + "}"))
@@ -42,7 +43,7 @@ public class PluginTests
                 client.SendAsync(Encoding.UTF8.GetBytes(message), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
             }
 
-            for (int i = 0; i < 40 && DocumentSocketServer.DocumentCacheById.GetValueOrDefault(sentinel) == null; ++i)
+            for (int i = 0; i < 40 && Missing(); ++i)
             {
                 Thread.Sleep(25);
             }
