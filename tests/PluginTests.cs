@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net.WebSockets;
 using System.Text;
@@ -65,8 +66,12 @@ public class PluginTests
     {
         Assert.IsType<SocketDocumentRetreiver>(Registry.Resolve<IDocumentRetreiver>());
         Assert.IsType<SocketStatusProvider>(Registry.Resolve<IApplicationStatusProvider>());
+        var errors = new StringWriter();
+        Console.SetError(TextWriter.Synchronized(errors));
         using var client = Connect(15296);
         Assert.Equal(WebSocketState.Open, client.State);
+        // An ordinary connection writes no trace or debug lines to the log as errors.
+        Assert.DoesNotContain("|Debug|", errors.ToString());
     }
 
     [Fact]
