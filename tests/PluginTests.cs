@@ -70,7 +70,7 @@ public class PluginTests
         Console.SetError(TextWriter.Synchronized(errors));
         using var client = Connect(15296);
         Assert.Equal(WebSocketState.Open, client.State);
-        // An ordinary connection writes no trace or debug lines to the log as errors.
+        // The handshake of an ordinary connection writes no debug lines to the log as errors.
         Assert.DoesNotContain("|Debug|", errors.ToString());
     }
 
