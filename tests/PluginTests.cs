@@ -66,9 +66,11 @@ public class PluginTests
     {
         Assert.IsType<SocketDocumentRetreiver>(Registry.Resolve<IDocumentRetreiver>());
         Assert.IsType<SocketStatusProvider>(Registry.Resolve<IApplicationStatusProvider>());
+        var previous = Console.Error;
         var errors = new StringWriter();
         Console.SetError(TextWriter.Synchronized(errors));
         using var client = Connect(15296);
+        Console.SetError(previous);
         Assert.Equal(WebSocketState.Open, client.State);
         // The handshake of an ordinary connection writes no debug lines to the log as errors.
         Assert.DoesNotContain("|Debug|", errors.ToString());
